@@ -1,0 +1,17 @@
+namespace MobileFax_Android.Wrappers
+{
+    public class DeviceInfo
+    {
+        public string DeviceID;
+        public string OS;
+    }
+    public class DeviceInfoWrapper
+    {
+        public static DeviceInfo GetDeviceInfo()
+        {
+            DeviceInfo rez = new DeviceInfo() { DeviceID = null, OS=null };
+            
+            return rez;
+        }
+    }
+}
