@@ -10,7 +10,6 @@ using Android.Graphics;
 using Android.Net;
 using Android.OS;
 using Android.Provider;
-using Android.Runtime;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
@@ -29,7 +28,7 @@ namespace MobileFax_Android
 	/// Orientation and keyboard changes are handled in place, so the activity is not recreated and
 	/// the page list, dialog and pending upload callbacks survive a rotation.
 	/// </summary>
-	[Activity(Label = "MobileFax", Theme = "@android:style/Theme.Black.NoTitleBar.Fullscreen", ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.KeyboardHidden)]
+	[Activity(Label = "MobileFax", MainLauncher = true, Theme = "@android:style/Theme.Black.NoTitleBar.Fullscreen", ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.KeyboardHidden)]
 	public class MainActivity : Activity
 	{
 		/// <summary>

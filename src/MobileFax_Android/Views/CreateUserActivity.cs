@@ -7,7 +7,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Provider;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
@@ -170,13 +169,13 @@ namespace MobileFax_Android.Views
 
 		private void AssociateUI()
 		{
-			CreateUser = FindViewById<Button> (Resource.Id.CreateUser);
-            Email = FindViewById<EditText>(Resource.Id.Email);
-            Password1 = FindViewById<EditText>(Resource.Id.Password1);
-            Password2 = FindViewById<EditText>(Resource.Id.Password2);
-            FirstName = FindViewById<EditText>(Resource.Id.FirstName);
-            LastName = FindViewById<EditText>(Resource.Id.LastName);
-			Country = FindViewById<Spinner> (Resource.Id.Country);
+			CreateUser = FindViewById<Button> (Resource.Id.CreateUser_CreateUser);
+            Email = FindViewById<EditText>(Resource.Id.CreateUser_Email);
+            Password1 = FindViewById<EditText>(Resource.Id.CreateUser_Password1);
+            Password2 = FindViewById<EditText>(Resource.Id.CreateUser_Password2);
+            FirstName = FindViewById<EditText>(Resource.Id.CreateUser_FirstName);
+            LastName = FindViewById<EditText>(Resource.Id.CreateUser_LastName);
+			Country = FindViewById<Spinner> (Resource.Id.CreateUser_Country);
 		}
 	}
 }

@@ -92,10 +92,10 @@ namespace MobileFax_Android.Views
 
         protected void AssociateUI()
         {
-            _login = FindViewById<Button>(Resource.Id.loginButton);
-            _createUser = FindViewById<Button>(Resource.Id.createUserButton);
-            _email = FindViewById<EditText>(Resource.Id.emailTextBox);
-            _password = FindViewById<EditText>(Resource.Id.passwordTextBox);
+            _login = FindViewById<Button>(Resource.Id.Login_Login);
+            _createUser = FindViewById<Button>(Resource.Id.Login_CreateUser);
+            _email = FindViewById<EditText>(Resource.Id.Login_Email);
+            _password = FindViewById<EditText>(Resource.Id.Login_Password);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.IO;
-using System.Json;
 using MobileFax_WCF.Models;
 using MobileFax_General.Wrappers;
 using Newtonsoft.Json;

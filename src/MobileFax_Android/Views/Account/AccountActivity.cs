@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Android.Net;
-using Android.Preferences;
 using MobileFax_Android;
 using System.Threading.Tasks;
 using MobileFax_Android.Wrappers.MobileFax_WP7;
@@ -53,7 +52,7 @@ namespace MobileFax_Android.Views.Account
             intent = new Intent(this, typeof(LogActivity));
             intent.AddFlags(ActivityFlags.NewTask);
             spec = TabHost.NewTabSpec("log");
-            spec.SetIndicator("last week log", Resources.GetDrawable(Resource.Drawable.logw));
+            spec.SetIndicator("last week log", Resources.GetDrawable(Resource.Drawable.log));
             spec.SetContent(intent);
             TabHost.AddTab(spec);
 
@@ -69,7 +68,7 @@ namespace MobileFax_Android.Views.Account
             intent = new Intent(this, typeof(SettingsActivity));
             intent.AddFlags(ActivityFlags.NewTask);
             spec = TabHost.NewTabSpec("user data");
-            spec.SetIndicator("user data", Resources.GetDrawable(Resource.Drawable.usrs));
+            spec.SetIndicator("user data", Resources.GetDrawable(Resource.Drawable.settings));
             spec.SetContent(intent);
             TabHost.AddTab(spec);
 

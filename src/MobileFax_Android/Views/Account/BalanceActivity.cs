@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Graphics;
@@ -63,10 +62,10 @@ namespace MobileFax_Android.Views.Account
 
         protected void AssociateUI()
         {
-            _availablePages = this.FindViewById<TextView>(Resource.Id.availablePages);
-            _pagesSent = FindViewById<TextView>(Resource.Id.pagesSent);
-            _accountExpiration = FindViewById<TextView>(Resource.Id.accountExpiration);
-            _buyCredis = FindViewById<Button>(Resource.Id.buyCredis);
+            _availablePages = this.FindViewById<TextView>(Resource.Id.Balance_AvailablePages);
+            _pagesSent = FindViewById<TextView>(Resource.Id.Balance_PagesSent);
+            _accountExpiration = FindViewById<TextView>(Resource.Id.Balance_AccountExpiration);
+            _buyCredis = FindViewById<Button>(Resource.Id.Balance_BuyCredits);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using MobileFax_Android;
@@ -48,9 +47,9 @@ namespace MobileFax_Android.Views.Account
 
 		protected void AssociateUI()
 		{
-			_email = FindViewById<EditText>(Resource.Id.email);
-			_share = FindViewById<Button> (Resource.Id.share);
-			_version = FindViewById<TextView>(Resource.Id.version);
+			_email = FindViewById<EditText>(Resource.Id.Help_Email);
+			_share = FindViewById<Button> (Resource.Id.Help_Share);
+			_version = FindViewById<TextView>(Resource.Id.Help_Version);
 		}
 	}
 }

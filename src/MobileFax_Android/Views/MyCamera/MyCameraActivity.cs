@@ -91,11 +91,11 @@ namespace MobileFax_Android.Views.MyCamera
         #region Associate UI
         protected void AssociateUI()
         {
-            CameraFrameLayout   = FindViewById<FrameLayout>(Resource.Id.mycamera_PreviewPicture);
-            TakePicture         = FindViewById<ImageButton>(Resource.Id.mycameraTakePicture);
-            CountDown           = FindViewById<TextView>(Resource.Id.mycamera_CountDown);
-            CountDownText       = FindViewById<TextView>(Resource.Id.mycamera_CountDownText);
-            Accept              = FindViewById<Button>(Resource.Id.mycameraaccept);
+            CameraFrameLayout   = FindViewById<FrameLayout>(Resource.Id.MyCamera_CameraFrameLayout);
+            TakePicture         = FindViewById<ImageButton>(Resource.Id.MyCamera_TakePicture);
+            CountDown           = FindViewById<TextView>(Resource.Id.MyCamera_CountDown);
+            CountDownText       = FindViewById<TextView>(Resource.Id.MyCamera_CountDownText);
+            Accept              = FindViewById<Button>(Resource.Id.MyCamera_Accept);
         }
         #endregion
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Android.Hardware;
 using MobileFax_Android.Views.MyCamera;
-using Android.Runtime;
 
 namespace MobileFax_Android.Views.MyCamera
 {

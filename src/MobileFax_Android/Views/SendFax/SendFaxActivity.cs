@@ -5,7 +5,6 @@ using System.Text;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Util;
@@ -215,14 +214,14 @@ namespace MobileFax_Android.Views.SendFax
 
         protected void AssociateUI()
         {
-            Agenda = FindViewById<Button>(Resource.Id.Agenda);
-            History = FindViewById<Button>(Resource.Id.History);
-            SendFax = FindViewById<Button>(Resource.Id.SendFax);
-            FaxNumber = FindViewById<TextView>(Resource.Id.FaxNumber);
-            CountryCode = FindViewById<EditText>(Resource.Id.CountryCode);
-            AreaCode = FindViewById<EditText>(Resource.Id.AreaCode);
-            LocalNumber = FindViewById<EditText>(Resource.Id.LocalNumber);
-            CountryName = FindViewById<Spinner>(Resource.Id.CountryName);
+            Agenda = FindViewById<Button>(Resource.Id.SendFax_Agenda);
+            History = FindViewById<Button>(Resource.Id.SendFax_History);
+            SendFax = FindViewById<Button>(Resource.Id.SendFax_SendFax);
+            FaxNumber = FindViewById<TextView>(Resource.Id.SendFax_FaxNumber);
+            CountryCode = FindViewById<EditText>(Resource.Id.SendFax_CountryCode);
+            AreaCode = FindViewById<EditText>(Resource.Id.SendFax_AreaCode);
+            LocalNumber = FindViewById<EditText>(Resource.Id.SendFax_LocalNumber);
+            CountryName = FindViewById<Spinner>(Resource.Id.SendFax_CountryName);
         }
 
         protected void SendFaxToServer()
