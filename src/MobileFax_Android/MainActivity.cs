@@ -118,22 +118,22 @@ namespace MobileFax_Android
 			
 			_delete.Click += (sender, e) =>
 								{
-									// The selected position is read again when the callback runs,
-									// so changing the selection while the request is in flight
-									// deletes a different local page than the one removed on the
-									// server.
-									if (_imageList.SelectedItemPosition >= 0)
+									// The selected position is read once, so the server and the
+									// gallery remove the same page even if the selection changes
+									// while the request is in flight.
+									var position = _imageList.SelectedItemPosition;
+									if (position >= 0)
 									{
 										Task.Factory.StartNew(() => WebServiceWrapper.RemovePage(Global.ServerPath, new RemovePageParams
 																					   {
-																					   	Page = _imageList.SelectedItemPosition,
+																					   	Page = position,
 																					   	Token = Global.RemoteUserInfo.Token
 																					   }))
 											.ContinueWith((Task<bool> rez) => RunOnUiThread(() =>
 																								{
 																									if (rez.Result)
 																									{
-																										_imageAdapter.DeletePage(_imageList.SelectedItemPosition);
+																										_imageAdapter.DeletePage(position);
 																										_imageAdapter.NotifyDataSetChanged();
 																										// With no pages left, sending and deleting are
 																										// disabled and the preview is hidden, because the
