@@ -58,17 +58,12 @@ namespace Android.Graphics
 		internal Bitmap(SKBitmap pixels)
 		{
 			Pixels = pixels;
+			Width = pixels.Width;
+			Height = pixels.Height;
 		}
 
-		public int Width
-		{
-			get { return Pixels.Width; }
-		}
-
-		public int Height
-		{
-			get { return Pixels.Height; }
-		}
+		public int Width { get; private set; }
+		public int Height { get; private set; }
 
 		public static Bitmap CreateBitmap(int width, int height, Config config)
 		{

@@ -254,7 +254,7 @@ namespace Android.Host
 			return UiThread.Invoke(() =>
 			                       	{
 			                       		var top = Stack.Last();
-			                       		var view = top.Content.FindViewById<T>(IdValue(id));
+			                       		var view = top.Content.FindViewById<T>(id.StartsWith("@android:id/") ? IdValue(id.Substring(12), true) : IdValue(id));
 			                       		if (view == null)
 			                       			throw new ArgumentException("no view " + id + " on " + Current.GetType().Name);
 			                       		return view;
