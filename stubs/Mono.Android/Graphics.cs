@@ -45,8 +45,7 @@ namespace Android.Graphics
 
 		public enum Config
 		{
-			Rgb565,
-			Argb8888
+			Rgb565
 		}
 
 		public enum CompressFormat
@@ -155,7 +154,6 @@ namespace Android.Hardware
 	{
 		private static Camera _open;
 		private readonly Parameters _parameters = new Parameters();
-		public bool Previewing { get; private set; }
 
 		public static Camera Open()
 		{
@@ -187,12 +185,10 @@ namespace Android.Hardware
 
 		public void StartPreview()
 		{
-			Previewing = true;
 		}
 
 		public void StopPreview()
 		{
-			Previewing = false;
 		}
 
 		public void Release()

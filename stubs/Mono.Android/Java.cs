@@ -121,8 +121,6 @@ namespace Android.OS
 
 	public enum BuildVersionCodes
 	{
-		Froyo = 8,
-		Gingerbread = 9,
 		GingerbreadMr1 = 10
 	}
 

@@ -243,10 +243,28 @@ namespace MobileFax.Tests
 			Click("CreateUser_CreateUser");
 		}
 
-		protected static void OpenSendFax()
+		/// <summary>
+		/// Logged in with one page, on the SendFax screen.
+		/// </summary>
+		protected void OpenSendFax()
 		{
+			LoggedIn();
+			AddGalleryPage(Picture(2000, 2000));
 			Click("Main_Send");
 			Assert.Equal("SendFaxActivity", Screen);
+		}
+
+		protected void OpenModifyUser()
+		{
+			LoggedIn();
+			OpenAccountTab("user data");
+			Click("Settings_ModifyUser");
+		}
+
+		protected static void Back()
+		{
+			Device.Back();
+			Idle();
 		}
 
 		/// <summary>

@@ -143,8 +143,6 @@ namespace MobileFax.Tests
 		[Fact]
 		public void J8_SendFaxComposesTheNumberAndSendsIt()
 		{
-			LoggedIn();
-			AddGalleryPage(Picture(2000, 2000));
 			OpenSendFax();
 			Assert.Equal("United Kingdom", View<Spinner>("SendFax_CountryName").SelectedItem);
 			Assert.Equal("44", Text("SendFax_CountryCode"));
@@ -206,8 +204,7 @@ namespace MobileFax.Tests
 			Assert.Equal(ServerUrl + "/Account/ChargeCredit?Token=" + Global.RemoteUserInfo.Token, View<WebView>("ChargeCreditUri_WebView").Url);
 			Assert.Equal(ViewStates.Gone, View<ProgressBar>("ChargeCreditUri_ProgressBar").Visibility);
 			SendFaxElsewhere("0033140000000");
-			Device.Back();
-			Idle();
+			Back();
 
 			Assert.Equal("BalanceActivity", Screen);
 			Assert.Equal("4", Text("Balance_AvailablePages"));
@@ -231,9 +228,7 @@ namespace MobileFax.Tests
 		[Fact]
 		public void J13_ModifyUserSavesTheChangesOnTheServerAndTheStoredLogin()
 		{
-			LoggedIn();
-			OpenAccountTab("user data");
-			Click("Settings_ModifyUser");
+			OpenModifyUser();
 			Assert.Equal(new[] { Email, Password, Password, "Ann", "Lee" }, new[] { "ModifyUser_Email", "ModifyUser_Password1", "ModifyUser_Password2", "ModifyUser_FirstName", "ModifyUser_LastName" }.Select(Text));
 			Assert.Equal("United Kingdom", View<Spinner>("ModifyUser_Country").SelectedItem);
 			Type("ModifyUser_Password1", "newpass");

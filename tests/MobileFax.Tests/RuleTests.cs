@@ -52,8 +52,7 @@ namespace MobileFax.Tests
 			Type("Login_Email", Email);
 			Click("Login_Login");
 			Assert.Equal("Please enter your email and password", LastToast);
-			Device.Back();
-			Idle();
+			Back();
 			Assert.True(Device.Ended);
 		}
 
@@ -110,9 +109,7 @@ namespace MobileFax.Tests
 		[InlineData("secret", "secret", "Ann", "", "Last name is empty")]
 		public void ModifyUserChecksRunInOrderAndSendNothing(string password1, string password2, string firstName, string lastName, string message)
 		{
-			LoggedIn();
-			OpenAccountTab("user data");
-			Click("Settings_ModifyUser");
+			OpenModifyUser();
 			Type("ModifyUser_Password1", password1);
 			Type("ModifyUser_Password2", password2);
 			Type("ModifyUser_FirstName", firstName);
@@ -127,9 +124,7 @@ namespace MobileFax.Tests
 		[Fact]
 		public void ModifyUserRefusedShowsTheServerMessage()
 		{
-			LoggedIn();
-			OpenAccountTab("user data");
-			Click("Settings_ModifyUser");
+			OpenModifyUser();
 			Global.RemoteUserInfo.Token = "expired";
 			Click("ModifyUser_ModifyUser");
 			Assert.Equal("invalid token", LastToast);
@@ -198,8 +193,6 @@ namespace MobileFax.Tests
 		[Fact]
 		public void CountryCodeAndCountryFollowEachOther()
 		{
-			LoggedIn();
-			AddGalleryPage(Picture(2000, 2000));
 			OpenSendFax();
 			Type("SendFax_CountryCode", "1");
 			Assert.Equal("US/Canada", View<Spinner>("SendFax_CountryName").SelectedItem);
@@ -216,8 +209,6 @@ namespace MobileFax.Tests
 		[InlineData("0044 20 7946 0000")]
 		public void ContactNumberIsCleanedIntoTheLocalNumber(string contact)
 		{
-			LoggedIn();
-			AddGalleryPage(Picture(2000, 2000));
 			OpenSendFax();
 			Click("SendFax_Agenda");
 			Pick(contact);
@@ -229,10 +220,8 @@ namespace MobileFax.Tests
 		[Fact]
 		public void ChosenHistoryNumberFillsTheFields()
 		{
-			LoggedIn();
 			Global.PermanentStorage.Settings.HistoryNumbers.Add(new HistoryNumbersModel { CountryCode = "33", AreaCode = "1", LocalNumber = "40000000" });
 			Global.PermanentStorage.Settings.HistoryNumbers.Add(new HistoryNumbersModel { CountryCode = "1", AreaCode = "415", LocalNumber = "5550100" });
-			AddGalleryPage(Picture(2000, 2000));
 			OpenSendFax();
 			Click("SendFax_History");
 			Assert.Equal(new[] { "33 | 1 | 40000000", "1 | 415 | 5550100" }, Rows());
@@ -246,8 +235,6 @@ namespace MobileFax.Tests
 		[Fact]
 		public void EmptyFaxNumberIsNotSent()
 		{
-			LoggedIn();
-			AddGalleryPage(Picture(2000, 2000));
 			OpenSendFax();
 			Type("SendFax_CountryCode", "");
 			Click("SendFax_SendFax");
@@ -258,8 +245,6 @@ namespace MobileFax.Tests
 		[Fact]
 		public void NumberNotCorrectAsksBeforeSending()
 		{
-			LoggedIn();
-			AddGalleryPage(Picture(2000, 2000));
 			OpenSendFax();
 			Type("SendFax_CountryCode", "999");
 			Type("SendFax_LocalNumber", "12-34");
@@ -278,28 +263,24 @@ namespace MobileFax.Tests
 		[Fact]
 		public void HistoryKeepsFifteenNumbersAndRedatesARepeatedOne()
 		{
-			LoggedIn();
-			var history = Global.PermanentStorage.Settings.HistoryNumbers;
 			for (int i = 0; i < 15; i++)
-				history.Add(new HistoryNumbersModel { RecordDate = DateTime.Now.AddDays(i - 30), CountryCode = "33", AreaCode = "", LocalNumber = "14000000" + i });
-			var oldest = history[0];
-			var repeated = history[1];
-			AddGalleryPage(Picture(2000, 2000));
+				Global.PermanentStorage.Settings.HistoryNumbers.Add(new HistoryNumbersModel { RecordDate = DateTime.Now.AddDays(i - 30), CountryCode = "33", AreaCode = "", LocalNumber = "14000000" + i });
 			OpenSendFax();
 			Type("SendFax_CountryCode", "44");
 			Type("SendFax_LocalNumber", "2079460000");
 			Click("SendFax_SendFax");
 			PressDialog("ok");
-			Device.Back();
-			Idle();
+			Back();
 
-			Assert.Equal(15, StoredLogin().Settings.HistoryNumbers.Count);
-			Assert.DoesNotContain(oldest, history);
-			Type("SendFax_CountryCode", "33");
-			Type("SendFax_LocalNumber", repeated.LocalNumber);
-			Click("SendFax_SendFax");
+			var history = StoredLogin().Settings.HistoryNumbers;
 			Assert.Equal(15, history.Count);
-			Assert.True(repeated.RecordDate > DateTime.Now.AddMinutes(-1));
+			Assert.DoesNotContain(history, h => h.LocalNumber == "140000000");
+			Type("SendFax_CountryCode", "33");
+			Type("SendFax_LocalNumber", "140000001");
+			Click("SendFax_SendFax");
+			history = StoredLogin().Settings.HistoryNumbers;
+			Assert.Equal(15, history.Count);
+			Assert.True(history.Single(h => h.LocalNumber == "140000001").RecordDate > DateTime.Now.AddMinutes(-1));
 		}
 
 		[Fact]
