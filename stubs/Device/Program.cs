@@ -18,7 +18,7 @@ class Program
 		while ((line = Console.ReadLine()) != null)
 		{
 			var words = line.Trim().Split(' ', 3);
-			var argument = line.Trim().Split(' ', 2).Length > 1 ? line.Trim().Split(' ', 2)[1] : "";
+			var argument = line.Trim().Contains(' ') ? line.Trim().Split(' ', 2)[1] : "";
 			if (words[0] == "quit")
 				break;
 			Console.WriteLine("> " + line.Trim());

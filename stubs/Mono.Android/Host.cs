@@ -182,14 +182,11 @@ namespace Android.Host
 		{
 			UiThread.Invoke(() =>
 			                	{
-			                		foreach (var activity in Stack.ToList())
-			                			Destroy(activity);
-			                		Stack.Clear();
+			                		CloseApp();
 			                		Dialogs.Clear();
 			                		Toasts.Clear();
 			                		Errors.Clear();
 			                		_toastsSeen = 0;
-			                		Picker = null;
 			                		Android.Hardware.Camera.ReleaseAll();
 			                		_resource = app.GetTypes().First(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
 			                		AppFolder = Path.GetDirectoryName(app.Location);
@@ -463,15 +460,20 @@ namespace Android.Host
 				return;
 			if (activity == Stack[0])
 			{
-				foreach (var other in Stack.ToList())
-					Destroy(other);
-				Stack.Clear();
-				Picker = null;
+				CloseApp();
 				return;
 			}
 			Destroy(activity);
 			Stack.Remove(activity);
 			Deliver(activity.Caller, activity.RequestCode, activity.ResultCode, activity.ResultData);
+		}
+
+		private static void CloseApp()
+		{
+			foreach (var activity in Stack.ToList())
+				Destroy(activity);
+			Stack.Clear();
+			Picker = null;
 		}
 
 		private static void Deliver(Activity caller, int requestCode, Result resultCode, Intent data)
