@@ -159,6 +159,10 @@ namespace MobileFax.Tests
 			Assert.Equal("44|20|79460000", history.CountryCode + "|" + history.AreaCode + "|" + history.LocalNumber);
 			PressDialog("ok");
 			Assert.Equal("LogActivity", Screen);
+			Device.Tab("user data");
+			Idle();
+			Click("Settings_LogOut");
+			Assert.True(Device.Ended);
 		}
 
 		[Fact]

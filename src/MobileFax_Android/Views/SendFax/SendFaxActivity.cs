@@ -210,6 +210,9 @@ namespace MobileFax_Android.Views.SendFax
                 }
 
             }
+
+            if (Global.FinishApp)
+                Finish();
         }
 
         protected void AssociateUI()
