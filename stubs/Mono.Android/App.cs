@@ -40,12 +40,6 @@ namespace Android.Content
 
 	public class DialogClickEventArgs : EventArgs
 	{
-		public int Which { get; private set; }
-
-		public DialogClickEventArgs(int which)
-		{
-			Which = which;
-		}
 	}
 
 	public class Context : Java.Lang.Object
@@ -166,7 +160,7 @@ namespace Android.Content.Res
 			var path = System.IO.Path.Combine(Device.AppFolder, "Resources", "drawable", name + ".png");
 			if (name == null || !System.IO.File.Exists(path))
 				throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
-			return new Android.Graphics.Drawables.Drawable(path);
+			return new Android.Graphics.Drawables.Drawable();
 		}
 
 		public class NotFoundException : Java.Lang.RuntimeException
@@ -182,11 +176,8 @@ namespace Android.Graphics.Drawables
 {
 	public class Drawable : Java.Lang.Object
 	{
-		public string Path { get; private set; }
-
-		internal Drawable(string path)
+		internal Drawable()
 		{
-			Path = path;
 		}
 	}
 }
@@ -275,11 +266,6 @@ namespace Android.App
 			UiThread.Run(action);
 		}
 
-		public void StartActivity(Intent intent)
-		{
-			Device.Start(this, intent, -1);
-		}
-
 		public void StartActivityForResult(Intent intent, int requestCode)
 		{
 			Device.Start(this, intent, requestCode);
@@ -335,7 +321,6 @@ namespace Android.App
 
 		public BaseAdapter ListAdapter
 		{
-			get { return ListView.Adapter; }
 			set { ListView.Adapter = value; }
 		}
 
@@ -393,7 +378,7 @@ namespace Android.App
 			if (index < 0)
 				throw new ArgumentException("no button " + text);
 			Dismiss();
-			Buttons[index].Value?.Invoke(this, new DialogClickEventArgs(-1 - index));
+			Buttons[index].Value?.Invoke(this, new DialogClickEventArgs());
 		}
 
 		public class Builder

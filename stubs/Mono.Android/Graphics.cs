@@ -50,8 +50,7 @@ namespace Android.Graphics
 
 		public enum CompressFormat
 		{
-			Jpeg,
-			Png
+			Jpeg
 		}
 
 		internal Bitmap(SKBitmap pixels)
@@ -71,7 +70,7 @@ namespace Android.Graphics
 
 		public bool Compress(CompressFormat format, int quality, Stream stream)
 		{
-			using (var data = Pixels.Encode(format == CompressFormat.Jpeg ? SKEncodedImageFormat.Jpeg : SKEncodedImageFormat.Png, quality))
+			using (var data = Pixels.Encode(SKEncodedImageFormat.Jpeg, quality))
 				data.SaveTo(stream);
 			return true;
 		}
@@ -172,11 +171,12 @@ namespace Android.Hardware
 
 		public Parameters GetParameters()
 		{
-			return _parameters;
+			return new Parameters { PictureSize = _parameters.PictureSize };
 		}
 
 		public void SetParameters(Parameters parameters)
 		{
+			_parameters.PictureSize = parameters.PictureSize;
 		}
 
 		public void SetPreviewDisplay(Android.Views.ISurfaceHolder holder)

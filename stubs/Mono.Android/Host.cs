@@ -527,7 +527,7 @@ namespace Android.Host
 			foreach (var child in element.Elements())
 				((ViewGroup)view).AddView(Build(context, child));
 			if ((string)element.Attribute(AndroidNs + "checked") == "true")
-				((CompoundButton)view).Checked = true;
+				((RadioButton)view).Checked = true;
 			return view;
 		}
 

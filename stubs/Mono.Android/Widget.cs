@@ -35,12 +35,6 @@ namespace Android.Text
 {
 	public class TextChangedEventArgs : EventArgs
 	{
-		public string Text { get; private set; }
-
-		public TextChangedEventArgs(string text)
-		{
-			Text = text;
-		}
 	}
 
 	public class AfterTextChangedEventArgs : EventArgs
@@ -269,7 +263,7 @@ namespace Android.Widget
 			{
 				_text = value ?? "";
 				if (TextChanged != null)
-					TextChanged(this, new Android.Text.TextChangedEventArgs(_text));
+					TextChanged(this, new Android.Text.TextChangedEventArgs());
 				if (AfterTextChanged != null)
 					AfterTextChanged(this, new Android.Text.AfterTextChangedEventArgs());
 			}
@@ -295,30 +289,10 @@ namespace Android.Widget
 		}
 	}
 
-	public class CompoundButton : Button
-	{
-		public CompoundButton(Context context) : base(context)
-		{
-		}
-
-		public virtual bool Checked { get; set; }
-
-		public override bool PerformClick()
-		{
-			Checked = !Checked;
-			return base.PerformClick();
-		}
-
-		internal override string State()
-		{
-			return base.State() + (Checked ? " checked" : "");
-		}
-	}
-
 	/// <summary>
 	/// Checking one radio button of a RadioGroup unchecks the others; a click only checks.
 	/// </summary>
-	public class RadioButton : CompoundButton
+	public class RadioButton : Button
 	{
 		private bool _checked;
 
@@ -326,7 +300,7 @@ namespace Android.Widget
 		{
 		}
 
-		public override bool Checked
+		public bool Checked
 		{
 			get { return _checked; }
 			set
@@ -340,22 +314,24 @@ namespace Android.Widget
 
 		public override bool PerformClick()
 		{
-			Checked = false;
+			Checked = true;
 			return base.PerformClick();
+		}
+
+		internal override string State()
+		{
+			return base.State() + (Checked ? " checked" : "");
 		}
 	}
 
 	public class ImageView : View
 	{
-		public Bitmap Bitmap { get; private set; }
-
 		public ImageView(Context context) : base(context)
 		{
 		}
 
 		public void SetImageBitmap(Bitmap bitmap)
 		{
-			Bitmap = bitmap;
 		}
 	}
 
@@ -488,9 +464,17 @@ namespace Android.Widget
 		internal event Action Changed;
 
 		public abstract int Count { get; }
-		public abstract Java.Lang.Object GetItem(int position);
 		public abstract long GetItemId(int position);
-		public abstract View GetView(int position, View convertView, ViewGroup parent);
+
+		public virtual Java.Lang.Object GetItem(int position)
+		{
+			return null;
+		}
+
+		public virtual View GetView(int position, View convertView, ViewGroup parent)
+		{
+			return null;
+		}
 
 		internal virtual object ItemAt(int position)
 		{
@@ -506,12 +490,10 @@ namespace Android.Widget
 
 	public class ArrayAdapter<T> : BaseAdapter
 	{
-		private readonly Context _context;
 		private readonly IList<T> _objects;
 
 		public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects)
 		{
-			_context = context;
 			_objects = objects;
 		}
 
@@ -529,11 +511,6 @@ namespace Android.Widget
 			get { return _objects.Count; }
 		}
 
-		public override Java.Lang.Object GetItem(int position)
-		{
-			return null;
-		}
-
 		internal override object ItemAt(int position)
 		{
 			return _objects[position];
@@ -543,27 +520,10 @@ namespace Android.Widget
 		{
 			return position;
 		}
-
-		public override View GetView(int position, View convertView, ViewGroup parent)
-		{
-			return new TextView(_context) { Text = _objects[position].ToString() };
-		}
 	}
 
 	public class ItemEventArgs : EventArgs
 	{
-		public AdapterView Parent { get; private set; }
-		public View View { get; private set; }
-		public int Position { get; private set; }
-		public long Id { get; private set; }
-
-		public ItemEventArgs(AdapterView parent, View view, int position, long id)
-		{
-			Parent = parent;
-			View = view;
-			Position = position;
-			Id = id;
-		}
 	}
 
 	/// <summary>
@@ -649,7 +609,7 @@ namespace Android.Widget
 			              			return;
 			              		_reported = SelectedItemPosition;
 			              		if (ItemSelected != null && _reported >= 0)
-			              			ItemSelected(this, new ItemEventArgs(this, null, _reported, _reported));
+			              			ItemSelected(this, new ItemEventArgs());
 			              	});
 		}
 	}
