@@ -186,7 +186,7 @@ namespace MobileFax.Tests
 			LoggedIn();
 			SendFaxElsewhere("0033140000000");
 			OpenAccountTab("log");
-			Assert.Equal(new[] { "0033140000000 | " + DateTime.Now.ToString("g") + " | 1" }, Rows());
+			Assert.Equal(new[] { "0033140000000 | " + ServerUser(Email).Faxes[0].SentDate.ToString("g") + " | 1" }, Rows());
 
 			SendFaxElsewhere("0033140000001");
 			Click("Log_Refresh");

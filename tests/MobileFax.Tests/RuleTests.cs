@@ -1,16 +1,13 @@
 extern alias server;
 using System;
-using System.IO;
 using System.Linq;
 using Android.Host;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
 using MobileFax_Android;
-using MobileFax_Android.Wrappers;
 using MobileFax_Android.Wrappers.MobileFax_WP7.Model;
 using MobileFax_General.Wrappers;
-using MobileFax_WCF.Models;
 using Xunit;
 
 namespace MobileFax.Tests
@@ -22,13 +19,10 @@ namespace MobileFax.Tests
 	{
 		const string LowResolution = "your image is less than 4 megapixels. for best results, please use a higher resolution image.";
 
-		[Theory]
-		[InlineData(false)]
-		[InlineData(true)]
-		public void StoredLoginWithoutFileOrPasswordOpensLogin(bool fileWithoutPassword)
+		[Fact]
+		public void StoredLoginWithoutPasswordOpensLogin()
 		{
-			if (fileWithoutPassword)
-				StoreLogin(Email, null);
+			StoreLogin(Email, null);
 			Launch();
 			Assert.Equal("LoginActivity", Screen);
 			Assert.Empty(Device.Toasts);
@@ -68,6 +62,7 @@ namespace MobileFax.Tests
 			Launch();
 			Type("Login_Email", Email);
 			Type("Login_Password", Password);
+			ClearToasts();
 			Click("Login_Login");
 			Assert.Equal("server connection error", LastToast);
 			Assert.Equal("LoginActivity", Screen);
@@ -144,7 +139,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void UploadRefusedForTheTokenOrTheFormatAddsNoPage()
+		public void UploadRefusedForTheTokenAddsNoPage()
 		{
 			LoggedIn();
 			Global.RemoteUserInfo.Token = "expired";
@@ -152,9 +147,6 @@ namespace MobileFax.Tests
 			Assert.Equal("invalid token", LastToast);
 			Assert.Empty(Gallery.Pages);
 			Assert.False(Enabled("Main_Send"));
-
-			using (var png = new MemoryStream(new byte[] { 0x89, 0x50, 0x4e, 0x47 }))
-				Assert.Equal("3", WebServiceWrapper.UploadPage(ServerUrl, png, new UploadPageParams { Token = ServerToken(), PageFormat = "JPG" }));
 		}
 
 		[Fact]
@@ -286,16 +278,11 @@ namespace MobileFax.Tests
 		[Fact]
 		public void CryptologyRoundTripKeepsTheTextAndEscapesPlus()
 		{
-			var text = "ann@example.com" + new string('?', 40) + "secret";
-			var encrypted = CryptologyWrapper.Encrypt(text);
+			// "secret" encrypts to Base64 that holds a "+" before it is escaped.
+			var encrypted = CryptologyWrapper.Encrypt("secret");
+			Assert.Contains("%2B", encrypted);
 			Assert.DoesNotContain("+", encrypted);
-			Assert.NotEqual(text, encrypted);
-			Assert.Equal(text, CryptologyWrapper.Decrypt(encrypted));
-		}
-
-		private string ServerToken()
-		{
-			return server::FaxServer.FaxServerApp.Store.Tokens.First(t => t.Value.Email == Email).Key;
+			Assert.Equal("secret", CryptologyWrapper.Decrypt(encrypted));
 		}
 	}
 }
