@@ -199,7 +199,13 @@ namespace MobileFax_Android
             intent.PutExtra("OptimalSize", (long)OptimalSize);
             // Camera and cover page both write to the same single file, fax.img, so each capture
             // overwrites the previous one.
-            intent.PutExtra("FileName", GenerateCameraImage().Path);
+            var uri = GenerateCameraImage();
+            if (uri == null)
+            {
+                Toast.MakeText(this, "external storage (SD Card) is required !", ToastLength.Long).Show();
+                return;
+            }
+            intent.PutExtra("FileName", uri.Path);
             StartActivityForResult(intent, 13);
 		}
 
@@ -215,7 +221,13 @@ namespace MobileFax_Android
 			var intent = new Intent(this, typeof(CoverPageActivity));
 			// The cover page counts itself, so 3 pages already added gives a PagesNo of 4.
 			intent.PutExtra("PagesNo", _imageAdapter.Pages.Count + 1);
-			intent.PutExtra("FileName", GenerateCameraImage().Path);
+			var uri = GenerateCameraImage();
+			if (uri == null)
+			{
+				Toast.MakeText(this, "external storage (SD Card) is required !", ToastLength.Long).Show();
+				return;
+			}
+			intent.PutExtra("FileName", uri.Path);
 			StartActivityForResult(intent, 8);
 		}
 
@@ -303,6 +315,8 @@ namespace MobileFax_Android
 							{
 								SendPageToServer(cursor.GetString(0), _imageAdapter.Count, _optimisation, ActivityType.Gallery);
 							}
+							else
+								_busy.Dismiss();
 						}
 						else
 						{
@@ -361,6 +375,8 @@ namespace MobileFax_Android
 												options = new BitmapFactory.Options { InSampleSize = 4, InPreferredConfig = Bitmap.Config.Rgb565 };
 											
 											var bp = BitmapFactory.DecodeFile(fileName, options);
+											if (bp == null)
+												return null;
 
 			                      			// The JPEG is compressed at quality 70. The bitmap is
 			                      			// recycled straight away to free native memory before
@@ -457,7 +473,7 @@ namespace MobileFax_Android
 					send_file.CreateNewFile();
 				}
 			}
-			catch (System.IO.IOException)
+			catch (Java.IO.IOException)
 			{
 			}
 			var uri = Android.Net.Uri.FromFile(send_file);

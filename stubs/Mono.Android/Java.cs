@@ -32,6 +32,13 @@ namespace Java.Lang
 
 namespace Java.IO
 {
+	public class IOException : Java.Lang.Exception
+	{
+		public IOException(string message) : base(message)
+		{
+		}
+	}
+
 	public class File : Java.Lang.Object
 	{
 		public const char SeparatorChar = '/';
@@ -54,9 +61,16 @@ namespace Java.IO
 
 		public bool Mkdirs()
 		{
-			if (Directory.Exists(Path))
+			if (Exists())
 				return false;
-			Directory.CreateDirectory(Path);
+			try
+			{
+				Directory.CreateDirectory(Path);
+			}
+			catch (System.IO.IOException)
+			{
+				return false;
+			}
 			return true;
 		}
 
@@ -64,7 +78,14 @@ namespace Java.IO
 		{
 			if (Exists())
 				return false;
-			System.IO.File.Create(Path).Dispose();
+			try
+			{
+				System.IO.File.Create(Path).Dispose();
+			}
+			catch (System.Exception e)
+			{
+				throw new IOException(e.Message);
+			}
 			return true;
 		}
 
@@ -134,7 +155,7 @@ namespace Android.OS
 
 	/// <summary>
 	/// External storage is a folder of this machine: ANDROID_EXTERNAL_STORAGE, else "sdcard" in
-	/// the temporary folder. It is always mounted.
+	/// the temporary folder. It is mounted unless ANDROID_EXTERNAL_STORAGE_STATE names another state.
 	/// </summary>
 	public static class Environment
 	{
@@ -142,7 +163,7 @@ namespace Android.OS
 
 		public static string ExternalStorageState
 		{
-			get { return MediaMounted; }
+			get { return System.Environment.GetEnvironmentVariable("ANDROID_EXTERNAL_STORAGE_STATE") ?? MediaMounted; }
 		}
 
 		public static Java.IO.File ExternalStorageDirectory

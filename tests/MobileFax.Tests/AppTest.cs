@@ -47,6 +47,7 @@ namespace MobileFax.Tests
 		protected AppTest()
 		{
 			Environment.SetEnvironmentVariable("ANDROID_EXTERNAL_STORAGE", Storage);
+			Environment.SetEnvironmentVariable("ANDROID_EXTERNAL_STORAGE_STATE", null);
 			Global.ServerPath = ServerUrl;
 			Global.PermanentStorage.Delete();
 			Global.PermanentStorage = new PermanentStorgeWrapper();

@@ -160,6 +160,39 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
+		public void GalleryAnswerThatGivesNoPictureAddsNoPage()
+		{
+			LoggedIn();
+			AddGalleryPage("content://media/external/images/media/999");
+			Assert.Null(Device.Dialog);
+			var notes = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(Storage).FullName, "notes.jpg");
+			System.IO.File.WriteAllText(notes, "not a picture");
+			AddGalleryPage(notes);
+			Assert.Equal("server connection error", LastToast);
+			Assert.Empty(Gallery.Pages);
+			Assert.Empty(ServerUser(Email).Pages);
+		}
+
+		[Fact]
+		public void StorageThatCannotTakeThePageIsReportedWithoutACrash()
+		{
+			LoggedIn();
+			Environment.SetEnvironmentVariable("ANDROID_EXTERNAL_STORAGE_STATE", "removed");
+			foreach (var source in new[] { "SelectDocument_Camera", "SelectDocument_CoverPage" })
+			{
+				Click("Main_AddPage");
+				Click(source);
+				Assert.Equal("external storage (SD Card) is required !", LastToast);
+				Assert.Equal("MainActivity", Screen);
+			}
+			Environment.SetEnvironmentVariable("ANDROID_EXTERNAL_STORAGE_STATE", null);
+			// A folder where the picture goes: writing it fails, and the camera still offers Accept.
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Storage, "Android/data/com.mobilefax.android/files/fax.img"));
+			AddCameraPage("SelectDocument_TextOptimization");
+			Assert.Empty(Gallery.Pages);
+		}
+
+		[Fact]
 		public void DeletingTheLastPageDisablesSendAndHidesThePreview()
 		{
 			LoggedIn();
@@ -194,6 +227,15 @@ namespace MobileFax.Tests
 			Idle();
 			Assert.Equal("355", Text("SendFax_CountryCode"));
 			Assert.Equal("355", Text("SendFax_FaxNumber"));
+			// Each country dials its own prefix; those of the North American plan start with 1.
+			foreach (var country in new[] { "Honduras 504", "Bahamas 1242", "Barbados 1246" })
+			{
+				Device.Select("SendFax_CountryName", country.Split(' ')[0]);
+				Idle();
+				Assert.Equal(country, View<Spinner>("SendFax_CountryName").SelectedItem + " " + Text("SendFax_CountryCode"));
+			}
+			Type("SendFax_CountryCode", "242");
+			Assert.Equal("Congo", View<Spinner>("SendFax_CountryName").SelectedItem);
 		}
 
 		[Theory]

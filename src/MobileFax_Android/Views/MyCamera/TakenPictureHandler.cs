@@ -32,7 +32,7 @@ namespace MobileFax_Android.Views.MyCamera
                     fs.Close();
                 }
             }
-            catch (Java.Lang.Exception)
+            catch (Exception)
             {
             }
 

@@ -71,7 +71,7 @@ namespace MobileFax_Android.Views.SendFax
 
             CountryCode.TextChanged += new EventHandler<Android.Text.TextChangedEventArgs>((object sender, Android.Text.TextChangedEventArgs e) =>
             {
-                SelectedByHand = false;
+                int previous = CountryName.SelectedItemPosition;
                 ComposeFaxNumber();
 
                 if (CountryCode.Text == "1")
@@ -94,6 +94,9 @@ namespace MobileFax_Android.Views.SendFax
                         CountryName.SetSelection(i);
                     }
                 }
+
+                // Only a change of country reports ItemSelected, which sets the flag back.
+                SelectedByHand = CountryName.SelectedItemPosition == previous;
             });
 
             AreaCode.AfterTextChanged += new EventHandler<AfterTextChangedEventArgs>((object sender, Android.Text.AfterTextChangedEventArgs e) =>

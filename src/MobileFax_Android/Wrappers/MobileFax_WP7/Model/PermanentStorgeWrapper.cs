@@ -25,10 +25,11 @@ namespace MobileFax_Android.Wrappers.MobileFax_WP7.Model
 				IsolatedStorageFile oFile = IsolatedStorageFile.GetUserStoreForApplication ();
 				// CreateFile replaces any existing settings file, so each save writes the whole
 				// Settings object again.
-				IsolatedStorageFileStream oStream = oFile.CreateFile ("MobileFaxAndroid_Settings");
-				byte[] buffer = CryptologyWrapper.StrToByteArray (jsonString);
-				oStream.Write (buffer, 0, buffer.Length);
-				oStream.Close ();
+				using (IsolatedStorageFileStream oStream = oFile.CreateFile ("MobileFaxAndroid_Settings")) {
+					byte[] buffer = CryptologyWrapper.StrToByteArray (jsonString);
+					oStream.Write (buffer, 0, buffer.Length);
+					oStream.Close ();
+				}
 				oFile.Close ();
 			} catch (Exception) {
 
