@@ -138,7 +138,7 @@ namespace MobileFax_WCF.Models
 			new CountryModel() {CountryPrefix = "692", CountryName = "Marshall Islands"},
 			new CountryModel() {CountryPrefix = "596", CountryName = "Martinique"},
 			new CountryModel() {CountryPrefix = "230", CountryName = "Mauritius"},
-			new CountryModel() {CountryPrefix = "269", CountryName = "Mayotte Islands"},
+			new CountryModel() {CountryPrefix = "262", CountryName = "Mayotte Islands"},
 			new CountryModel() {CountryPrefix = "52", CountryName = "Mexico"},
 			new CountryModel() {CountryPrefix = "691", CountryName = "Micronesia"},
 			new CountryModel() {CountryPrefix = "373", CountryName = "Moldova"},
