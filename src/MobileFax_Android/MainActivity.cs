@@ -87,7 +87,7 @@ namespace MobileFax_Android
 			if (!Global.PermanentStorage.Load())
 			{
 				var intent = new Intent(this, typeof(MobileFax_Android.Views.LoginActivity));
-				StartActivityForResult(intent, 1);
+				StartActivityForResult(intent, (int)ActivityType.LogIn);
 			}
 			else
 			{
@@ -101,19 +101,19 @@ namespace MobileFax_Android
 			_send.Click += (sender, e) =>
 								{
 									var intent = new Intent(this, typeof(SendFaxActivity));
-									StartActivityForResult(intent, 11);
+									StartActivityForResult(intent, (int)ActivityType.Send);
 								};
 			
 			_addPage.Click += (sender, e) =>
 								{
 									var intent = new Intent(this, typeof(SelectDocumentActivity));
-									StartActivityForResult(intent, 7);
+									StartActivityForResult(intent, (int)ActivityType.SelectDocument);
 								};
 			
 			_settings.Click += (sender, e) =>
 										{
 											var intent = new Intent(this, typeof(AccountActivity));
-											StartActivityForResult(intent, 4);
+											StartActivityForResult(intent, (int)ActivityType.Account);
 										};
 			
 			_delete.Click += (sender, e) =>
@@ -182,7 +182,7 @@ namespace MobileFax_Android
 																						var intent = new Intent(this, typeof(LoginActivity));
 																						intent.PutExtra("Email", Global.PermanentStorage.Settings.User.Email);
 																						intent.PutExtra("Password", Global.PermanentStorage.Settings.User.Password);
-																						StartActivityForResult(intent, 1);
+																						StartActivityForResult(intent, (int)ActivityType.LogIn);
 																					}
 																					else
 																					{
@@ -206,14 +206,14 @@ namespace MobileFax_Android
                 return;
             }
             intent.PutExtra("FileName", uri.Path);
-            StartActivityForResult(intent, 13);
+            StartActivityForResult(intent, (int)ActivityType.MyCamera);
 		}
 
 		protected void LaunchGallery()
 		{
 			var intent = new Intent(Intent.ActionPick);
             intent.SetType("image/*");
-            StartActivityForResult(intent, 10);
+            StartActivityForResult(intent, (int)ActivityType.Gallery);
 		}
 
 		protected void LaunchCoverPage()
@@ -228,19 +228,19 @@ namespace MobileFax_Android
 				return;
 			}
 			intent.PutExtra("FileName", uri.Path);
-			StartActivityForResult(intent, 8);
+			StartActivityForResult(intent, (int)ActivityType.CoverPage);
 		}
 
 		protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
 		{
 			base.OnActivityResult(requestCode, resultCode, data);
-			if (requestCode == 1 && resultCode == Result.Ok)
+			if (requestCode == (int)ActivityType.LogIn && resultCode == Result.Ok)
 			{
 				_addPage.Enabled = true;
 				_settings.Enabled = true;
 			}
 
-			if (requestCode == 7 && resultCode == Result.Ok)
+			if (requestCode == (int)ActivityType.SelectDocument && resultCode == Result.Ok)
 			{
 				// The default of 1 means the camera is used when the extra is missing. The
 				// optimisation value is stored after the launch call, which is fine because it is
@@ -260,7 +260,7 @@ namespace MobileFax_Android
 				_optimisation = data.GetIntExtra("SelectDocumentOptimization", 1);
 			}
 
-			if (requestCode == 8 && resultCode == Result.Ok)
+			if (requestCode == (int)ActivityType.CoverPage && resultCode == Result.Ok)
 			{
 				try
 				{
@@ -276,7 +276,7 @@ namespace MobileFax_Android
 				}
 			}
 
-			if (requestCode == 13 && resultCode == Result.Ok)
+			if (requestCode == (int)ActivityType.MyCamera && resultCode == Result.Ok)
 			{
 				try
 				{
@@ -298,7 +298,7 @@ namespace MobileFax_Android
 				}
 			}
 
-			if (requestCode == 10 && resultCode == Result.Ok)
+			if (requestCode == (int)ActivityType.Gallery && resultCode == Result.Ok)
 			{
 				try
 				{
@@ -364,7 +364,7 @@ namespace MobileFax_Android
 											// ratio of about 2.18, so a sample size of 2 is used,
 											// giving 2000x1500. A ratio above 4 uses a sample size
 											// of 4.
-											float ratio = (float)options.OutWidth * (float)options.OutHeight / (float)OptimalSize;
+											float ratio = (float)options.OutWidth * options.OutHeight / OptimalSize;
 											if (ratio <= 1)
 												options = new BitmapFactory.Options { InSampleSize = 1, InPreferredConfig = Bitmap.Config.Rgb565 };
 
@@ -476,8 +476,7 @@ namespace MobileFax_Android
 			catch (Java.IO.IOException)
 			{
 			}
-			var uri = Android.Net.Uri.FromFile(send_file);
-			return uri;
+			return Android.Net.Uri.FromFile(send_file);
 		}
 	}
 }
