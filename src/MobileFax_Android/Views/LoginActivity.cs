@@ -82,7 +82,7 @@ namespace MobileFax_Android.Views
 
             if (requestCode == (int)REQUEST_CODES.CREATE_USER)
             {
-                if ((int)resultCode == (int)Android.App.Result.Ok)
+                if (resultCode == Android.App.Result.Ok)
                 {
                     SetResult(Android.App.Result.Ok);
                     Finish();

@@ -9,9 +9,7 @@ namespace MobileFax_Android.Wrappers
     {
         public static DeviceInfo GetDeviceInfo()
         {
-            DeviceInfo rez = new DeviceInfo() { DeviceID = null, OS=null };
-            
-            return rez;
+            return new DeviceInfo() { DeviceID = null, OS=null };
         }
     }
 }

@@ -78,9 +78,7 @@ namespace MobileFax_Android.Views.MyCamera
 
             Accept.Click += (sender, e) =>
             {
-                var Result = new Android.Content.Intent();
-
-                SetResult(Android.App.Result.Ok,Result);
+                SetResult(Android.App.Result.Ok,new Android.Content.Intent());
 
                 Finish();
             };
