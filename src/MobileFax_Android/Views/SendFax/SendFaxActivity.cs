@@ -246,8 +246,8 @@ namespace MobileFax_Android.Views.SendFax
 
             if (Global.PermanentStorage.Settings.HistoryNumbers.Count() > 15)
             {
-                var minDate = Global.PermanentStorage.Settings.HistoryNumbers.OrderBy(o => o.RecordDate).Select(p => p).FirstOrDefault();
-                Global.PermanentStorage.Settings.HistoryNumbers.Remove(minDate);
+                var oldestNumber = Global.PermanentStorage.Settings.HistoryNumbers.OrderBy(o => o.RecordDate).FirstOrDefault();
+                Global.PermanentStorage.Settings.HistoryNumbers.Remove(oldestNumber);
             }
             Global.PermanentStorage.Save();
 
