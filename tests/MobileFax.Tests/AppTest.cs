@@ -145,7 +145,7 @@ namespace MobileFax.Tests
 
 		/// <summary>
 		/// An account made through the app's wrapper and stored as the login, so the start logs
-		/// in with it (J1).
+		/// in with it.
 		/// </summary>
 		protected void LoggedIn()
 		{

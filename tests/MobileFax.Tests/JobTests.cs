@@ -17,7 +17,7 @@ namespace MobileFax.Tests
 	public class JobTests : AppTest
 	{
 		[Fact]
-		public void J1_StartShowsMainDisabledThenLogsInWithTheStoredLogin()
+		public void StartShowsMainDisabledThenLogsInWithTheStoredLogin()
 		{
 			CreateAccount();
 			StoreLogin(Email, Password);
@@ -36,7 +36,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J2_LoginSavesTheLoginAndReturnsToMain()
+		public void LoginSavesTheLoginAndReturnsToMain()
 		{
 			CreateAccount();
 			Launch();
@@ -56,7 +56,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J3_CreateUserSendsTheAccountAndLogsIn()
+		public void CreateUserSendsTheAccountAndLogsIn()
 		{
 			Launch();
 			Click("Login_CreateUser");
@@ -72,7 +72,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J4_CameraPageIsUploadedWithItsOptimisationAndShown()
+		public void CameraPageIsUploadedWithItsOptimisationAndShown()
 		{
 			LoggedIn();
 			AddCameraPage("SelectDocument_ImageOptimization");
@@ -88,7 +88,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J5_GalleryPageIsUploadedFromItsContentUri()
+		public void GalleryPageIsUploadedFromItsContentUri()
 		{
 			LoggedIn();
 			AddGalleryPage(Picture(2000, 2000));
@@ -101,7 +101,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J6_CoverPageIsDrawnAndUploadedFirst()
+		public void CoverPageIsDrawnAndUploadedFirst()
 		{
 			LoggedIn();
 			AddGalleryPage(Picture(2000, 2000));
@@ -122,7 +122,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J7_DeleteRemovesTheSamePageOnTheServerAndInTheGallery()
+		public void DeleteRemovesTheSamePageOnTheServerAndInTheGallery()
 		{
 			LoggedIn();
 			foreach (var width in new[] { 2000, 2100, 2200 })
@@ -141,7 +141,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J8_SendFaxComposesTheNumberAndSendsIt()
+		public void SendFaxComposesTheNumberAndSendsIt()
 		{
 			OpenSendFax();
 			Assert.Equal("United Kingdom", View<Spinner>("SendFax_CountryName").SelectedItem);
@@ -166,7 +166,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J9_AccountLoadsAndShowsFourTabs()
+		public void AccountLoadsAndShowsFourTabs()
 		{
 			LoggedIn();
 			Click("Main_Settings");
@@ -181,7 +181,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J10_LogShowsLastWeekFaxesAndRefreshReloadsThem()
+		public void LogShowsLastWeekFaxesAndRefreshReloadsThem()
 		{
 			LoggedIn();
 			SendFaxElsewhere("0033140000000");
@@ -195,7 +195,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J11_BalanceShowsTheAccountAndBuyingCreditsReloadsIt()
+		public void BalanceShowsTheAccountAndBuyingCreditsReloadsIt()
 		{
 			LoggedIn();
 			OpenAccountTab("balance");
@@ -216,7 +216,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J12_UserDataShowsTheUserAndLogOutClosesTheApp()
+		public void UserDataShowsTheUserAndLogOutClosesTheApp()
 		{
 			LoggedIn();
 			OpenAccountTab("user data");
@@ -230,7 +230,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J13_ModifyUserSavesTheChangesOnTheServerAndTheStoredLogin()
+		public void ModifyUserSavesTheChangesOnTheServerAndTheStoredLogin()
 		{
 			OpenModifyUser();
 			Assert.Equal(new[] { Email, Password, Password, "Ann", "Lee" }, new[] { "ModifyUser_Email", "ModifyUser_Password1", "ModifyUser_Password2", "ModifyUser_FirstName", "ModifyUser_LastName" }.Select(Text));
@@ -248,7 +248,7 @@ namespace MobileFax.Tests
 		}
 
 		[Fact]
-		public void J14_HelpShowsTheVersionAndSharesWithAValidEmail()
+		public void HelpShowsTheVersionAndSharesWithAValidEmail()
 		{
 			LoggedIn();
 			OpenAccountTab("help");
